@@ -1,0 +1,100 @@
+using CSPmCACSP.Core;
+using CSPmCACSP.Core.IO;
+using CSPmCACSP.Core.SupervisedClassifiers;
+using CSPmCACSP.Core.SupervisedClassifiers.DecisionTrees;
+using CSPmCACSP.Core.SupervisedClassifiers.DecisionTrees.Builder;
+using CSPmCACSP.Core.SupervisedClassifiers.DecisionTrees.DistributionEvaluators;
+using CSPmCACSP.Core.SupervisedClassifiers.DecisionTrees.DistributionTesters;
+using CSPmCACSP.Core.SupervisedClassifiers.DecisionTrees.SplitIteratorProviders;
+using CSPmCACSP.Core.SupervisedClassifiers.EmergingPatterns;
+using CSPmCACSP.Core.SupervisedClassifiers.EmergingPatterns.Classifiers;
+using CSPmCACSP.Core.SupervisedClassifiers.EmergingPatterns.Miners;
+using CSPmCACSP.Core.SupervisedClassifiers.Evaluators;
+using CSPmCACSP.Core.SupervisedClassifiers.PostProcessors;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace CSPmCACSP
+{
+    public class CSPmCACSPActions
+    {
+        public IEmergingPattern[] Training(string trainingFileName, string CostMatrixFileName)
+        {
+            ARFFSerializer trainingSerializer = new ARFFSerializer();
+            CostMatrixSerializer CostMatrixSerializer = new CostMatrixSerializer();
+
+            InstanceModel trainingModel;
+            IEnumerable<Instance> training = trainingSerializer.Deserialize(trainingFileName, out trainingModel);
+
+            CostMatrix CostMatrix = CostMatrixSerializer.Deserialize(CostMatrixFileName);
+
+            DecisionTreeBuilder treeBuilder = new DecisionTreeBuilder()
+            {
+                DistributionEvaluator = new QuinlanGainCostSensitive() { CostMatrix = CostMatrix },
+                StopCondition = new PureNodeStopCondition(),
+                SplitIteratorProvider = new StandardSplitIteratorProvider(),
+                PruneResult = false
+            };
+
+            RandomForestMiner miner = new RandomForestMiner()
+            {
+                DecisionTreeBuilder = treeBuilder,
+                EPTester = new AlwaysTrue(),
+                MinePatternsWhileBuildingTree = false,
+                TreeCount = 100
+            };
+
+            IEnumerable<IEmergingPattern> patterns = miner.Mine(trainingModel, training, trainingModel.ClassFeature());
+
+            return patterns.ToArray();
+        }
+
+        public CrispAndPartitionEvaluation Classification(IEmergingPattern[] patternsArray, string testingFileName, string trainingFileName, string CostMatrixFileName)
+        {
+            ARFFSerializer serializer = new ARFFSerializer();
+            CostMatrixSerializer CostMatrixSerializer = new CostMatrixSerializer();
+
+            InstanceModel trainingModel;
+            IEnumerable<Instance> training = serializer.Deserialize(trainingFileName, out trainingModel);
+
+            InstanceModel testingModel;
+            IEnumerable<Instance> testing = serializer.Deserialize(testingFileName, out testingModel);
+
+            CostMatrix CostMatrix = CostMatrixSerializer.Deserialize(CostMatrixFileName);
+
+            List<IClassificationPostProcessor> postProcessors = new List<IClassificationPostProcessor>()
+                {
+                    new ApplyCostPostProcessor() { CostMatrix = CostMatrix },
+                    new CostToAccuracyPostProcessor()
+                };
+
+            SumOfSupportEPClassifier classifier = new SumOfSupportEPClassifier();
+            Feature classFeature = testingModel.ClassFeature();
+            classifier.Patterns = patternsArray;
+            classifier.MinimalPatternSupport = 0;
+            classifier.ClassFeature = classFeature;
+            classifier.TrainingSample = training;
+
+            List<double[]> result = new List<double[]>();
+
+            double[] r;
+            foreach (Instance instance in testing)
+            {
+                r = classifier.Classify(instance);
+                foreach (IClassificationPostProcessor postProcessor in postProcessors)
+                    r = postProcessor.Process(r);
+
+                result.Add(r);
+            }
+
+            List<int> expectedResult = testing.Select(x => (int)x[classFeature]).ToList();
+
+            string[] classValues = (classFeature as NominalFeature).Values;
+
+            CrispAndPartitionEvaluator evaluator = new CrispAndPartitionEvaluator();
+            CrispAndPartitionEvaluation evaluationResult = evaluator.Evaluate(classValues, expectedResult, result);
+
+            return evaluationResult;
+        }
+    }
+}
