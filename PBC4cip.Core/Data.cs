@@ -50,6 +50,29 @@ namespace PBC4cip.Core
         public List<Feature> Features { get; } = new List<Feature>();
     }
 
+    /// <summary>
+    /// The cost of each decision, indexed [actual class, predicted class].
+    /// </summary>
+    public class CostMatrix
+    {
+        private readonly double[,] costs;
+
+        public CostMatrix(double[,] costs)
+        {
+            this.costs = costs;
+        }
+
+        public int Size
+        {
+            get { return costs.GetLength(0); }
+        }
+
+        public double this[int actual, int predicted]
+        {
+            get { return costs[actual, predicted]; }
+        }
+    }
+
     public static class InstanceModelLinq
     {
         /// <summary>

@@ -39,6 +39,15 @@ namespace PBC4cip.Tests
             return Directory.CreateTempSubdirectory().FullName + "/";
         }
 
+        /// <summary>
+        /// The counts of a two-class confusion matrix in a .result, row by row.
+        /// </summary>
+        public static int[] ConfusionCounts(string result)
+        {
+            return Regex.Matches(result, @"^ *(\d+) +(\d+) \| [ab] = ", RegexOptions.Multiline)
+                .SelectMany(row => new[] { row.Groups[1].Value, row.Groups[2].Value }).Select(int.Parse).ToArray();
+        }
+
         [Fact]
         public void TrainingWritesThePatternsInBinaryAndCSV()
         {
@@ -64,8 +73,7 @@ namespace PBC4cip.Tests
             Assert.StartsWith("Results for the testing dataset --> test.arff", result);
             Assert.Contains("<-- classified as\n", result);
             Assert.Contains("Measures for the class bad\r\n", result);
-            var counts = Regex.Matches(result, @"^ *(\d+) +(\d+) \| [ab] = ", RegexOptions.Multiline)
-                .SelectMany(row => new[] { row.Groups[1].Value, row.Groups[2].Value }).Select(int.Parse).ToArray();
+            int[] counts = ConfusionCounts(result);
             Assert.Equal(12, counts.Sum());
             double tpRate = (double)counts[0] / (counts[0] + counts[1]), fpRate = (double)counts[2] / (counts[2] + counts[3]);
             Assert.Contains($"TPrate:{tpRate}\r\nFPrate:{fpRate}\r\nAUC:{(1 + tpRate - fpRate) / 2}\r\n", result);

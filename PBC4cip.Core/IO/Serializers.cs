@@ -94,6 +94,27 @@ namespace PBC4cip.Core.IO
     }
 
     /// <summary>
+    /// Reads a cost matrix in WEKA's format: lines that start with % are comments, the first other line holds
+    /// the numbers of rows and columns, then one line a row with its costs separated by white space.
+    /// </summary>
+    public class CostMatrixSerializer
+    {
+        public CostMatrix Deserialize(string fileName)
+        {
+            var lines = File.ReadLines(fileName)
+                .Where(line => line.Trim().Length > 0 && !line.StartsWith("%"))
+                .Select(line => line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)
+                    .Select(value => double.Parse(value, CultureInfo.InvariantCulture)).ToArray())
+                .ToList();
+            var costs = new double[(int)lines[0][0], (int)lines[0][1]];
+            for (int actual = 0; actual < costs.GetLength(0); actual++)
+                for (int predicted = 0; predicted < costs.GetLength(1); predicted++)
+                    costs[actual, predicted] = lines[actual + 1][predicted];
+            return new CostMatrix(costs);
+        }
+    }
+
+    /// <summary>
     /// Saves and loads objects in binary format.
     /// </summary>
     public static class BinarySerializer

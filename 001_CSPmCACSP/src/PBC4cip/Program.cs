@@ -1,12 +1,12 @@
 using System;
 using System.IO;
 using CSPmCACSP;
-using CSPmCACSP.Core.IO;
-using CSPmCACSP.Core.SupervisedClassifiers;
-using CSPmCACSP.Core.SupervisedClassifiers.EmergingPatterns;
-using CSPmCACSP.Core;
-using CSPmCACSP.Core.SupervisedClassifiers.Evaluators.Measures;
-using CSPmCACSP.Core.SupervisedClassifiers.Evaluators;
+using PBC4cip.Core.IO;
+using PBC4cip.Core.SupervisedClassifiers;
+using PBC4cip.Core.SupervisedClassifiers.EmergingPatterns;
+using PBC4cip.Core;
+using PBC4cip.Core.SupervisedClassifiers.Evaluators.Measures;
+using PBC4cip.Core.SupervisedClassifiers.Evaluators;
 
 namespace PBC4cip
 {
@@ -21,7 +21,10 @@ namespace PBC4cip
             {
                 #region Validation of arguments
                 if (args[0] == "/?")
+                {
                     WriteHelp();
+                    return;
+                }
                 
                 if (args.Length > 2)
                 {
@@ -68,6 +71,9 @@ namespace PBC4cip
         //'T|C <MainDataset> <OutputFolder> <Patterns> <OtherDataset> <CostMatrix>'
         static bool CheckingClassArg(string[] args)
         {
+            if (args.Length < 6)
+                return false;
+
             //Checking Training of Classify action
             if (args[0].ToUpperInvariant() != "C")
                 return false;

@@ -38,4 +38,37 @@ namespace PBC4cip.Core.SupervisedClassifiers.DecisionTrees.DistributionEvaluator
             return parentCount > 0 ? Math.Sqrt(childCount / parentCount) : 0;
         }
     }
+
+    /// <summary>
+    /// Quinlan's information gain on the class counts each multiplied by what misclassifying its class costs,
+    /// the sum of its row of the cost matrix.
+    /// </summary>
+    public class QuinlanGainCostSensitive : IDistributionEvaluator
+    {
+        public CostMatrix CostMatrix { get; set; }
+
+        public double Evaluate(double[] parent, params double[][] children)
+        {
+            double[] weighedParent = Weigh(parent);
+            double parentTotal = weighedParent.Sum();
+            double gain = Entropy(weighedParent);
+            foreach (var child in children)
+            {
+                double[] weighedChild = Weigh(child);
+                gain -= weighedChild.Sum() / parentTotal * Entropy(weighedChild);
+            }
+            return gain;
+        }
+
+        private double[] Weigh(double[] distribution)
+        {
+            return distribution.Select((count, c) => count * Enumerable.Range(0, CostMatrix.Size).Sum(predicted => CostMatrix[c, predicted])).ToArray();
+        }
+
+        private static double Entropy(double[] distribution)
+        {
+            double total = distribution.Sum();
+            return -distribution.Where(count => count > 0).Sum(count => count / total * Math.Log2(count / total));
+        }
+    }
 }

@@ -56,4 +56,15 @@ namespace PBC4cip.Core.SupervisedClassifiers.EmergingPatterns.Classifiers
             }).ToArray();
         }
     }
+
+    /// <summary>
+    /// Scores each class by the plain sum of the supports of the matching patterns.
+    /// </summary>
+    public class SumOfSupportEPClassifier : EmergingPatternClassifier
+    {
+        protected override double[] ComputeClassWeights()
+        {
+            return Enumerable.Repeat(1.0, ((NominalFeature)ClassFeature).Values.Length).ToArray();
+        }
+    }
 }
