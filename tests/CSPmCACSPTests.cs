@@ -38,7 +38,7 @@ namespace CSPmCACSP.Tests
         {
             string output = NewFolder();
             Run(typeof(CSPmCACSPActions), "T", Data + "train.arff", output, Data + "costs.cost");
-            Run(typeof(CSPmCACSPActions), "C", Data + "test.arff", output, output + "train.patterns", Data + "train.arff", Data + "costs.cost");
+            Run(typeof(CSPmCACSPActions), "C", Data + "test.arff", output.TrimEnd('/'), output + "train.patterns", Data + "train.arff", Data + "costs.cost");
 
             string result = File.ReadAllText(output + "test.result");
             Assert.Contains("Measures for the class bad\r\n", result);
@@ -56,6 +56,7 @@ namespace CSPmCACSP.Tests
             Assert.Equal(help, Run(typeof(CSPmCACSPActions), "C", Data + "test.arff", NewFolder()));
             Assert.Equal($"Error: the <MainDataset> {Data}train.arff or <CostMatrix> none.cost are not exists" + Environment.NewLine,
                 Run(typeof(CSPmCACSPActions), "T", Data + "train.arff", NewFolder(), "none.cost"));
+            Assert.StartsWith("Error: the <MainDataset>", Run(typeof(CSPmCACSPActions), "T", Data + "train.arff", NewFolder()));
         }
 
         [Fact]

@@ -67,7 +67,7 @@ namespace PBC4cip.Tests
         {
             string output = NewFolder();
             Run(typeof(PBC4cipActions), "T", Data + "train.arff", output);
-            Run(typeof(PBC4cipActions), "C", Data + "test.arff", output, output + "train.patterns", Data + "train.arff");
+            Run(typeof(PBC4cipActions), "C", Data + "test.arff", output.TrimEnd('/'), output + "train.patterns", Data + "train.arff");
 
             string result = File.ReadAllText(output + "test.result");
             Assert.StartsWith("Results for the testing dataset --> test.arff", result);

@@ -181,7 +181,9 @@ namespace PBC4cip
             content += string.Format("TPrate:{0}\r\n", mConfusion.TPrate);
             content += string.Format("FPrate:{0}\r\n", mConfusion.FPrate);
             content += string.Format("AUC:{0}\r\n", aucMeasure);
-            string filename = Path.Combine(Path.GetDirectoryName(outputFolder), Path.GetFileNameWithoutExtension(testingDataset));
+            if (!Directory.Exists(outputFolder))
+                Directory.CreateDirectory(outputFolder);
+            string filename = Path.Combine(outputFolder, Path.GetFileNameWithoutExtension(testingDataset));
 
             File.WriteAllText(filename+".result", content);
         }

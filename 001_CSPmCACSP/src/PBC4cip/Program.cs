@@ -101,7 +101,7 @@ namespace PBC4cip
             //T <MainDataset> <OutputFolder> <CostMatrix>
             string trainDat = args[1];
             string outputFolder = args[2];
-            string costMatrixFilename = args[3];
+            string costMatrixFilename = args.Length > 3 ? args[3] : "";
 
             if (!File.Exists(trainDat) || !File.Exists(costMatrixFilename))
             {
@@ -170,6 +170,12 @@ namespace PBC4cip
                 Console.WriteLine("Error: the <OtherDataset> {0} does not exist", otherDataset);
                 return;
             }
+
+            if (!File.Exists(costMatrixFilename))
+            {
+                Console.WriteLine("Error: the <CostMatrix> {0} does not exist", costMatrixFilename);
+                return;
+            }
             
             CSPmCACSPActions actions = new CSPmCACSPActions();
 
@@ -206,7 +212,9 @@ namespace PBC4cip
             str += string.Format("Total Cost:{0}\r\n", totalCost);
 
             //Saving Confusion Matrix
-            string folder2 = Path.Combine(Path.GetDirectoryName(outputFolder), Path.GetFileNameWithoutExtension(testingDataset));
+            if (!Directory.Exists(outputFolder))
+                Directory.CreateDirectory(outputFolder);
+            string folder2 = Path.Combine(outputFolder, Path.GetFileNameWithoutExtension(testingDataset));
             
             File.WriteAllText(folder2 + ".result", str);
         }
