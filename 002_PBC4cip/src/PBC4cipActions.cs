@@ -31,9 +31,9 @@ namespace PBC4cip
         public IEmergingPattern[] Training(String trainingFileName)
         {
             //Deserialization of training file and getting the instances.
-            var ARFFSerializer = new ARFFSerializer();
-            InstanceModel InstanceModel;
-            IEnumerable<Instance> training = ARFFSerializer.Deserialize(trainingFileName, out InstanceModel);
+            var arffSerializer = new ARFFSerializer();
+            InstanceModel instanceModel;
+            IEnumerable<Instance> training = arffSerializer.Deserialize(trainingFileName, out instanceModel);
 
             //Creating the Random Forest EP Miner.
             var randomForestMiner = new RandomForestMiner
@@ -51,7 +51,7 @@ namespace PBC4cip
             };
 
             //Starting the patterns mining
-            var result = randomForestMiner.Mine(InstanceModel, training, InstanceModelLinq.ClassFeature(InstanceModel));
+            var result = randomForestMiner.Mine(instanceModel, training, instanceModel.ClassFeature());
 
             //Transforming the patterns in array.
             return result.ToArray();
@@ -68,14 +68,14 @@ namespace PBC4cip
         {
             //Starting the classification step
             //Deserialization of training file and getting the instances.
-            var ARFFSerializer = new ARFFSerializer();
-            InstanceModel InstanceModel;
-            IEnumerable<Instance> training = ARFFSerializer.Deserialize(trainingFileName, out InstanceModel);
-            IEnumerable<Instance> testingInstances = ARFFSerializer.Deserialize(testingFileName, out InstanceModel);
+            var arffSerializer = new ARFFSerializer();
+            InstanceModel instanceModel;
+            IEnumerable<Instance> training = arffSerializer.Deserialize(trainingFileName, out instanceModel);
+            IEnumerable<Instance> testingInstances = arffSerializer.Deserialize(testingFileName, out instanceModel);
 
             //Creating the necessary items for the PBC4cip classifier.
             PBC4cipClassifier classifier = new PBC4cipClassifier();
-            Feature classFeature = InstanceModel.ClassFeature();
+            Feature classFeature = instanceModel.ClassFeature();
             classifier.Patterns = patternsArray;
             classifier.MinimalPatternSupport = 0;
             classifier.ClassFeature = classFeature;
@@ -94,8 +94,8 @@ namespace PBC4cip
             String[] classValues = (classFeature as NominalFeature).Values;
 
             //Classification result to return.
-            CrispAndPartitionEvaluator evaluator1 = new CrispAndPartitionEvaluator();
-            var classificationResult = evaluator1.Evaluate(classValues, instances, result);
+            CrispAndPartitionEvaluator evaluator = new CrispAndPartitionEvaluator();
+            var classificationResult = evaluator.Evaluate(classValues, instances, result);
             return classificationResult;
         }
 

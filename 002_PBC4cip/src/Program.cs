@@ -170,16 +170,16 @@ namespace PBC4cip
         private static void WrittenResult(CrispAndPartitionEvaluation eval, string outputFolder, string testingDataset)
         {
             var aucMeasure = AUCMeasure.AUC_Measure(eval.ConfusionMatrix, 0);
-            var mConfusion = eval.ConfusionMatrix.ComputeBasicEvaluation(0);
-            int index1 = eval.ConfusionMatrix.ToString().IndexOf("a = ") + 4; //4 is the size of the a = 
-            int index2 = eval.ConfusionMatrix.ToString().Substring(index1).IndexOf("\n");
-            string classDescription = eval.ConfusionMatrix.ToString().Substring(index1, index2);
+            var basicEvaluation = eval.ConfusionMatrix.ComputeBasicEvaluation(0);
+            int start = eval.ConfusionMatrix.ToString().IndexOf("a = ") + 4; //4 is the size of the a = 
+            int length = eval.ConfusionMatrix.ToString().Substring(start).IndexOf("\n");
+            string classDescription = eval.ConfusionMatrix.ToString().Substring(start, length);
  
             string content = string.Format("Results for the testing dataset --> {0}\r\n\r\n", Path.GetFileName(testingDataset));
             content += eval.ConfusionMatrix.ToString() + "\r\n";
             content += string.Format("Measures for the class {0}\r\n", classDescription);
-            content += string.Format("TPrate:{0}\r\n", mConfusion.TPrate);
-            content += string.Format("FPrate:{0}\r\n", mConfusion.FPrate);
+            content += string.Format("TPrate:{0}\r\n", basicEvaluation.TPrate);
+            content += string.Format("FPrate:{0}\r\n", basicEvaluation.FPrate);
             content += string.Format("AUC:{0}\r\n", aucMeasure);
             if (!Directory.Exists(outputFolder))
                 Directory.CreateDirectory(outputFolder);
