@@ -18,19 +18,19 @@ namespace CSPmCACSP
 {
     public class CSPmCACSPActions
     {
-        public IEmergingPattern[] Training(string trainingFileName, string CostMatrixFileName)
+        public IEmergingPattern[] Training(string trainingFileName, string costMatrixFileName)
         {
             ARFFSerializer trainingSerializer = new ARFFSerializer();
-            CostMatrixSerializer CostMatrixSerializer = new CostMatrixSerializer();
+            CostMatrixSerializer costMatrixSerializer = new CostMatrixSerializer();
 
             InstanceModel trainingModel;
             IEnumerable<Instance> training = trainingSerializer.Deserialize(trainingFileName, out trainingModel);
 
-            CostMatrix CostMatrix = CostMatrixSerializer.Deserialize(CostMatrixFileName);
+            CostMatrix costMatrix = costMatrixSerializer.Deserialize(costMatrixFileName);
 
             DecisionTreeBuilder treeBuilder = new DecisionTreeBuilder()
             {
-                DistributionEvaluator = new QuinlanGainCostSensitive() { CostMatrix = CostMatrix },
+                DistributionEvaluator = new QuinlanGainCostSensitive() { CostMatrix = costMatrix },
                 StopCondition = new PureNodeStopCondition(),
                 SplitIteratorProvider = new StandardSplitIteratorProvider(),
                 PruneResult = false
@@ -49,10 +49,10 @@ namespace CSPmCACSP
             return patterns.ToArray();
         }
 
-        public CrispAndPartitionEvaluation Classification(IEmergingPattern[] patternsArray, string testingFileName, string trainingFileName, string CostMatrixFileName)
+        public CrispAndPartitionEvaluation Classification(IEmergingPattern[] patternsArray, string testingFileName, string trainingFileName, string costMatrixFileName)
         {
             ARFFSerializer serializer = new ARFFSerializer();
-            CostMatrixSerializer CostMatrixSerializer = new CostMatrixSerializer();
+            CostMatrixSerializer costMatrixSerializer = new CostMatrixSerializer();
 
             InstanceModel trainingModel;
             IEnumerable<Instance> training = serializer.Deserialize(trainingFileName, out trainingModel);
@@ -60,11 +60,11 @@ namespace CSPmCACSP
             InstanceModel testingModel;
             IEnumerable<Instance> testing = serializer.Deserialize(testingFileName, out testingModel);
 
-            CostMatrix CostMatrix = CostMatrixSerializer.Deserialize(CostMatrixFileName);
+            CostMatrix costMatrix = costMatrixSerializer.Deserialize(costMatrixFileName);
 
             List<IClassificationPostProcessor> postProcessors = new List<IClassificationPostProcessor>()
                 {
-                    new ApplyCostPostProcessor() { CostMatrix = CostMatrix },
+                    new ApplyCostPostProcessor() { CostMatrix = costMatrix },
                     new CostToAccuracyPostProcessor()
                 };
 

@@ -127,18 +127,15 @@ namespace PBC4cip
         static string GetPatternsInCSV(IEmergingPattern[] patterns)
         {
             //Header of CSV file  
-            string str = "ID, Description \r\n", id;
-            int idAs1 = 1;
+            string str = "ID, Description \r\n";
+            int id = 1;
 
             foreach (var ep in patterns)
             {
-                //ID as a number
-                id = idAs1.ToString();
-
                 //The number of the pat
                 str += string.Format("{0},{1}\r\n", id, ep);
 
-                idAs1++;
+                id++;
             }
 
             return str;
@@ -189,11 +186,11 @@ namespace PBC4cip
 
         static void WrittenResult(CrispAndPartitionEvaluation eval, string outputFolder, string testingDataset, string costMatrixFilename)
         {
-            CostMatrixSerializer CostMatrixSerializer = new CostMatrixSerializer();
+            CostMatrixSerializer costMatrixSerializer = new CostMatrixSerializer();
             
-            CostMatrix CostMatrix = CostMatrixSerializer.Deserialize(costMatrixFilename);
+            CostMatrix costMatrix = costMatrixSerializer.Deserialize(costMatrixFilename);
             
-            double totalCost = CostMatrixMeasure.TotalCost(eval.ConfusionMatrix, CostMatrix);
+            double totalCost = CostMatrixMeasure.TotalCost(eval.ConfusionMatrix, costMatrix);
 
             //Computing the basic evaluation for the first class
             BasicEvaluation be = eval.ConfusionMatrix.ComputeBasicEvaluation(0);
@@ -214,9 +211,9 @@ namespace PBC4cip
             //Saving Confusion Matrix
             if (!Directory.Exists(outputFolder))
                 Directory.CreateDirectory(outputFolder);
-            string folder2 = Path.Combine(outputFolder, Path.GetFileNameWithoutExtension(testingDataset));
+            string filePath = Path.Combine(outputFolder, Path.GetFileNameWithoutExtension(testingDataset));
             
-            File.WriteAllText(folder2 + ".result", str);
+            File.WriteAllText(filePath + ".result", str);
         }
 
         static void WriteHelp()
